@@ -26,6 +26,7 @@ namespace CALLADEX
             lowerTextBox             = new TextBox();
             lowerTextBox.Multiline   = true;
             lowerTextBox.BorderStyle = BorderStyle.None;
+            this.Style = new DataGridViewCellStyle();
         }
 
         public override object Clone()
@@ -130,6 +131,7 @@ namespace CALLADEX
         {
             Rectangle newCellBounds = new Rectangle(cellBounds.X, cellBounds.Y + cellBounds.Height / 2 - 1, cellBounds.Width, cellBounds.Height / 2 + 1);
             Rectangle newCellClip   = new Rectangle(cellClip.X, cellClip.Y + cellClip.Height / 2 - 1, cellClip.Width, cellClip.Height / 2 + 1);
+            if (Type.GetType("Mono.Runtime") != null) return newCellBounds;
 
             return base.PositionEditingPanel(newCellBounds, newCellClip, cellStyle, singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
         }
