@@ -125,6 +125,8 @@ namespace CALLADEX
 		public void RenameEntry(string oldKey, string newKey)
 		{
 			Entry entry = entries[oldKey];
+			if(oldKey != newKey && entries.ContainsKey(newKey))
+				throw new DuplicateException("An entry with key " + newKey + " has already been added");
 			entry.Key = newKey;
 			
 			entries.Remove(oldKey);

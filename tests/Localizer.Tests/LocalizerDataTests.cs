@@ -136,6 +136,9 @@ namespace CALLADEX.Tests
             german.RenameEntry("bye", "goodbye");
             Assert.False(german.HasEntry("bye"));
             Assert.Equal("dialog", Array.Find(german.Entries, e => e.Key == "goodbye").Category);
+            Assert.Throws<LocalizerData.DuplicateException>(() => german.RenameEntry("goodbye", "hello"));
+            Assert.NotNull(Array.Find(german.Entries, e => e.Key == "goodbye"));
+            Assert.Equal(3, german.Entries.Length);
         }
     }
 }
