@@ -125,7 +125,7 @@ namespace CALLADEX
 		public void RenameEntry(string oldKey, string newKey)
 		{
 			Entry entry = entries[oldKey];
-			if(oldKey != newKey && entries.ContainsKey(newKey))
+			if(oldKey != newKey && HasEntry(newKey))
 				throw new DuplicateException("An entry with key " + newKey + " has already been added");
 			entry.Key = newKey;
 			
