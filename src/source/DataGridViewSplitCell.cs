@@ -31,8 +31,7 @@ namespace CALLADEX
 
         public override object Clone()
         {
-            DataGridViewSplitCell cell = base.Clone() as DataGridViewSplitCell;
-            return cell;
+            return base.Clone() as DataGridViewSplitCell;
         }
 
         protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
@@ -67,7 +66,7 @@ namespace CALLADEX
             if (rect.Width > 0 && rect.Height > 0)
             {
                 int width = cutBounds.Width;
-                int upperHeight = (int)(cutBounds.Height / 2);
+                int upperHeight = cutBounds.Height / 2;
                 int lowerHeight = cutBounds.Height - upperHeight + 1;
 
                 upperTextBox.Width = width;
@@ -86,8 +85,8 @@ namespace CALLADEX
                     lowerTextBox.BackColor = ((paintParts & DataGridViewPaintParts.SelectionBackground) != 0 && (cellState & DataGridViewElementStates.Selected) != 0 ? cellStyle.SelectionBackColor : cellStyle.BackColor);
                 }
 
-                upperTextBox.DrawToBitmap(bitmap, new Rectangle(0, 0, (int)width, (int)upperHeight));
-                lowerTextBox.DrawToBitmap(bitmap, new Rectangle(0, (int)upperHeight - 1, (int)width, (int)lowerHeight));
+                upperTextBox.DrawToBitmap(bitmap, new Rectangle(0, 0, width, upperHeight));
+                lowerTextBox.DrawToBitmap(bitmap, new Rectangle(0, upperHeight - 1, width, lowerHeight));
                 
                 graphics.DrawImage(bitmap, new Rectangle(cutBounds.Location, cutBounds.Size), rect, GraphicsUnit.Pixel);
 
