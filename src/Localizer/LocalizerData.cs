@@ -576,18 +576,14 @@ namespace CALLADEX
 		// Import/Export strings to TXT files
 		protected static void SaveToTxt(string file, LocalizerData localization)
 		{
-			UTF8Encoding utf8 = new UTF8Encoding();
-			
 			FileStream textFile = File.Open(file, System.IO.FileMode.Create);
 			if(textFile != null)
 			{
 				StreamWriter writer = new StreamWriter(textFile, Encoding.UTF8);
 
-				string format;
 				foreach(Entry entry in localization.Entries)
 				{
-					format = String.Format("&{0}={1}&", entry.Key, entry.Value);
-					writer.WriteLine(format);
+					writer.WriteLine(String.Format("&{0}={1}&", entry.Key, entry.Value));
 				}        
 				writer.Flush();
 				textFile.Close();
